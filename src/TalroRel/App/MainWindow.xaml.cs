@@ -93,6 +93,9 @@ namespace TalroRel.App
             // Disabling registers an empty autostart path and then runs the same path as cancel.
             autostart.disableBTN.Click += (a, e) => { Program.StartAutostart(true); GmaVersion.RegisterAutostart(""); };
             autostart.cancelBTN.Click += (a, e) => { Program.StartAutostart(true); };
+            // The power window is shown again and again, so its handlers are attached once, here.
+            shutdownwindow.yesBTN.Click += (a, s) => { StartProcessWithLauncherInBack("shutdown", "/s /t 0", false); };
+            shutdownwindow.noBTN.Click += (a, x) => { shutdownwindow.Hide(); };
             // The constructor argument is inverted: passing true turns the keep-in-background
             // behaviour off, false keeps the launcher pushed to the bottom of the z-order.
             m_AllwaysInBackgroundMode = !BackgroundMode;
@@ -228,8 +231,7 @@ namespace TalroRel.App
                 Dispatcher.Invoke(new ParametrizedMethodInvoker5(SetWindowStyle), new object[] { style });
                 return;
             }
-            // The style argument is not read; this line always sets SingleBorderWindow.
-            WindowStyle = WindowStyle.SingleBorderWindow;
+            WindowStyle = style;
         }
         /// <summary>executes custom shell, walls out open shell</summary>
         public void OpenWindowsGui()
@@ -588,10 +590,6 @@ namespace TalroRel.App
         {
             shutdownwindow.Owner = this;
             shutdownwindow.Show();
-            // Handlers are attached on every click, so after several opens one yes click runs the
-            // action several times.
-            shutdownwindow.yesBTN.Click += (a, s) => { StartProcessWithLauncherInBack("shutdown", "/s /t 0", false); };
-            shutdownwindow.noBTN.Click += (a, x) => { shutdownwindow.Hide(); };
         }
         /// <summary>Opens "control.exe", "/name Microsoft.WindowsUpdate" in background mode, to make it show up.</summary>
         private void windowsupdateBTN1_Click(object sender, RoutedEventArgs e)
