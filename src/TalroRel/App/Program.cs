@@ -76,6 +76,8 @@ namespace TalroRel.App
                     }
                 };
                 g_WindowList.Add(window);
+                // Shows the whole delay on the countdown until the first tick lowers it.
+                window.UpdateAutostart();
             }
 
             DispatcherTimer timer = new DispatcherTimer();
