@@ -36,7 +36,7 @@ namespace TalroRel.App
                 MessageBox.Show("The autostart delay must be a whole number of seconds.");
                 return;
             }
-            string[] entries = custombuttonsBox.Text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+            string[] entries = custombuttonsBox.Text.Split('\r', '\n')
                 .Select(line => line.Trim()).Where(line => line.Length > 0).ToArray();
             Registry.SetValue(Program.SettingsKey, "CustomButtons", entries, RegistryValueKind.MultiString);
             Registry.SetValue(Program.SettingsKey, "AutostartDelay", delay, RegistryValueKind.DWord);
