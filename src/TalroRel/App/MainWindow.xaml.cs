@@ -478,8 +478,12 @@ namespace TalroRel.App
                 //prevents a sectionswitch when entering when resizing
                 headerlabelbox.VerticalAlignment = VerticalAlignment.Bottom;
                 // When the tall layout returns, the grandMA3 section is selected, because the menu
-                // row was hidden and another section may still be showing.
-                ButtonMenu1_Click(null, null);
+                // row was hidden and another section may still be showing. Later size changes in
+                // the tall layout keep the chosen section.
+                if (e.PreviousSize.Height < 550)
+                {
+                    ButtonMenu1_Click(null, null);
+                }
             }
         }
 

@@ -1,10 +1,11 @@
 /*
  * Keeps one drop-down for each console version folder under the shared Start Menu folder and
  * launches shortcuts from them. GmaVersionLister.UpdateVersions rescans the folders through
- * GetVersions, drops entries whose folder vanished and builds a GmaVersion for each new folder,
- * keeping existing ones as they are. Each GmaVersion adds its ComboBox to the given WrapPanel and
- * fills it with a hidden header plus one item per file. It uses the static styles and font set on
- * GmaVersionLister, so the lister must be constructed before any GmaVersion.
+ * GetVersions, drops entries whose folder vanished together with their ComboBox, and builds a
+ * GmaVersion for each new folder, keeping existing ones as they are. Each GmaVersion adds its
+ * ComboBox to the given WrapPanel and fills it with a hidden header plus one item per file. It
+ * uses the static styles and font set on GmaVersionLister, so the lister must be constructed
+ * before any GmaVersion.
  */
 using System;
 using System.IO;
@@ -49,6 +50,7 @@ namespace TalroRel.App
             }
             foreach (var removeVersion in remove)
             {
+                GmaVersionList[removeVersion].Remove();
                 GmaVersionList.Remove(removeVersion);
             }
 
@@ -101,7 +103,7 @@ namespace TalroRel.App
         public static string MaDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu) + "\\Programs\\GarraRa";
         /// <summary>
         /// The file whose name without extension equals the folder title. It stays null when no
-        /// file matches.
+        /// file matches, and then a click anywhere on the box opens the list.
         /// </summary>
         string m_defaultshortcut;
         ComboBoxItem cbiheader = new ComboBoxItem();
@@ -122,8 +124,8 @@ namespace TalroRel.App
                 {
                     var pos = e.GetPosition(m_CB);
                     // Only clicks more than 65 units left of the right edge launch the default
-                    // shortcut. A click in that right strip lets the list open instead.
-                    if (pos.X < m_CB.Width - 65)
+                    // shortcut, if there is one. Any other click lets the list open instead.
+                    if (pos.X < m_CB.Width - 65 && m_defaultshortcut != null)
                     {
                         m_CB.IsDropDownOpen = false;
                         m_allowDropdown = false;
@@ -198,6 +200,12 @@ namespace TalroRel.App
             {
                 m_CB.SelectedItem = cbiheader;
             }
+        }
+
+        /// <summary>Takes this version's ComboBox off the panel it was added to.</summary>
+        public void Remove()
+        {
+            m_Parent.Children.Remove(m_CB);
         }
 
         /// <summary>
