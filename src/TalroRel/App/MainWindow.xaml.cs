@@ -1,4 +1,3 @@
-using TalroRel.App;
 using TalroRel.RPC;
 using Microsoft.Win32;
 using MonitorTest;
@@ -33,7 +32,7 @@ namespace TalroRel.App
 
         private static readonly IntPtr HWND_BOTTOM = new IntPtr(1);
 
-        public MonitorTest.MonitorList m_MonitorDetails;
+        public MonitorList m_MonitorDetails;
 
         private IpcClientChannel m_ipcCh;
         public ISharedAssemblyInterface m_ipcObj;
@@ -41,7 +40,7 @@ namespace TalroRel.App
         Style custombuttonsstyle;
         Style menubuttonsstyle;
 
-        private delegate void ParametrizedMethodInvoker5(WindowStyle arg);
+        private delegate void WindowStyleInvoker(WindowStyle arg);
 
         #region NativeMethods
         [DllImport("user32.dll")]
@@ -51,7 +50,7 @@ namespace TalroRel.App
 
         const uint SWP_NOSIZE = 0x0001;
         const uint SWP_NOMOVE = 0x0002;
-        #endregion Nativ Methods
+        #endregion NativeMethods
 
         Rectangle toolMenuSeperator;
 
@@ -228,7 +227,7 @@ namespace TalroRel.App
             {
                 // Re-enters this method on the GUI thread with the same argument, then returns so
                 // the style is not set from the calling thread.
-                Dispatcher.Invoke(new ParametrizedMethodInvoker5(SetWindowStyle), new object[] { style });
+                Dispatcher.Invoke(new WindowStyleInvoker(SetWindowStyle), new object[] { style });
                 return;
             }
             WindowStyle = style;
@@ -393,7 +392,7 @@ namespace TalroRel.App
                 Rectangle menuseperator = new Rectangle();
                 menuseperator.Height = 2;
                 menuseperator.Margin = new Thickness(5, 15, 5, 5);
-                menuseperator.Fill = new SolidColorBrush(Color.FromRgb((byte)103, (byte)103, (byte)110));
+                menuseperator.Fill = new SolidColorBrush(Color.FromRgb(103, 103, 110));
                 menuseperator.Tag = "custom";
                 toolspanel.Children.Insert(count, menuseperator);
 
@@ -401,7 +400,7 @@ namespace TalroRel.App
                 toolMenuSeperator = new Rectangle();
                 toolMenuSeperator.Height = 2;
                 toolMenuSeperator.Margin = new Thickness(5, 5, 5, 5);
-                toolMenuSeperator.Fill = new SolidColorBrush(Color.FromRgb((byte)103, (byte)103, (byte)110));
+                toolMenuSeperator.Fill = new SolidColorBrush(Color.FromRgb(103, 103, 110));
                 toolMenuSeperator.Tag = "custom";
                 // The small separator takes the window width; the size handler keeps it in step.
                 toolMenuSeperator.Width = Width;
@@ -493,9 +492,9 @@ namespace TalroRel.App
             grandmaSection.Visibility = Visibility.Visible;
             toolsSection.Visibility = Visibility.Collapsed;
             openSection.Visibility = Visibility.Collapsed;
-            MaBTN.Background = new SolidColorBrush(Color.FromRgb((byte)189, (byte)160, (byte)17));
-            ToolsBTN.Background = new SolidColorBrush(Color.FromRgb((byte)57, (byte)57, (byte)64));
-            OpenBTN.Background = new SolidColorBrush(Color.FromRgb((byte)57, (byte)57, (byte)64));
+            MaBTN.Background = new SolidColorBrush(Color.FromRgb(189, 160, 17));
+            ToolsBTN.Background = new SolidColorBrush(Color.FromRgb(57, 57, 64));
+            OpenBTN.Background = new SolidColorBrush(Color.FromRgb(57, 57, 64));
         }
         /// <summary> Menu Click tools section. </summary>
         private void ButtonMenu2_Click(object sender, RoutedEventArgs e)
@@ -503,9 +502,9 @@ namespace TalroRel.App
             grandmaSection.Visibility = Visibility.Collapsed;
             toolsSection.Visibility = Visibility.Visible;
             openSection.Visibility = Visibility.Collapsed;
-            MaBTN.Background = new SolidColorBrush(Color.FromRgb((byte)57, (byte)57, (byte)64));
-            OpenBTN.Background = new SolidColorBrush(Color.FromRgb((byte)57, (byte)57, (byte)64));
-            ToolsBTN.Background = new SolidColorBrush(Color.FromRgb((byte)189, (byte)160, (byte)17));
+            MaBTN.Background = new SolidColorBrush(Color.FromRgb(57, 57, 64));
+            OpenBTN.Background = new SolidColorBrush(Color.FromRgb(57, 57, 64));
+            ToolsBTN.Background = new SolidColorBrush(Color.FromRgb(189, 160, 17));
         }
         /// <summary> Menu Click open section. </summary>
         private void ButtonMenu3_Click(object sender, RoutedEventArgs e)
@@ -513,9 +512,9 @@ namespace TalroRel.App
             grandmaSection.Visibility = Visibility.Collapsed;
             toolsSection.Visibility = Visibility.Collapsed;
             openSection.Visibility = Visibility.Visible;
-            MaBTN.Background = new SolidColorBrush(Color.FromRgb((byte)57, (byte)57, (byte)64));
-            ToolsBTN.Background = new SolidColorBrush(Color.FromRgb((byte)57, (byte)57, (byte)64));
-            OpenBTN.Background = new SolidColorBrush(Color.FromRgb((byte)189, (byte)160, (byte)17));
+            MaBTN.Background = new SolidColorBrush(Color.FromRgb(57, 57, 64));
+            ToolsBTN.Background = new SolidColorBrush(Color.FromRgb(57, 57, 64));
+            OpenBTN.Background = new SolidColorBrush(Color.FromRgb(189, 160, 17));
         }
 
         /// <summary> Starts the autostart window. </summary>
