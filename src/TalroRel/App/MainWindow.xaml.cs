@@ -584,7 +584,7 @@ namespace TalroRel.App
             StartProcessWithLauncherInBack("explorer.exe", @"/E,::{20D04FE0-3AEA-1069-A2D8-08002B30309D}");
         }
         /// <summary>Opens "ms-settings:" in background mode, to make it show up.</summary>
-        private void windowssettingsBNT1_Click(object sender, RoutedEventArgs e)
+        private void windowssettingsBTN1_Click(object sender, RoutedEventArgs e)
         {
             StartProcessWithLauncherInBack("ms-settings:", null, true);
         }

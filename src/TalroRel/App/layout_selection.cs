@@ -221,9 +221,9 @@ namespace TalroRel.App
         /// Lists only the file names directly inside the version folder, without subfolders. An
         /// empty result makes GetVersions skip that folder.
         /// </summary>
-        public static string[] GetShortcuts(string verison)
+        public static string[] GetShortcuts(string version)
         {
-            string[] files = Directory.GetFiles(MaDir + "\\" + verison);
+            string[] files = Directory.GetFiles(MaDir + "\\" + version);
             for (int i = 0; i < files.Length; i++)
             {
                 files[i] = Path.GetFileName(files[i]);
