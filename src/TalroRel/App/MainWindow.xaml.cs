@@ -174,7 +174,7 @@ namespace TalroRel.App
         {
             // "-" and an empty string both mean no autostart link; the file must also exist,
             // otherwise the countdown window stays hidden.
-            if (Program.m_AutostartLink != "-" && Program.m_AutostartLink != "" && File.Exists(Program.m_AutostartLink))
+            if (Program.HasAutostartLink())
             {
                 autostart.labelversion.Content = Path.GetFileNameWithoutExtension(Program.m_AutostartLink);
                 autostart.startBTN.Click += (a, e) => { Program.StartAutostart(false); };
@@ -522,7 +522,7 @@ namespace TalroRel.App
         {
             autostart.Owner = this;
             // The countdown only shows with a valid autostart file and a delay above zero.
-            if (Program.m_AutostartLink != "-" && Program.m_AutostartLink != "" && File.Exists(Program.m_AutostartLink) && Program.m_AutostartDelay > 0)
+            if (Program.HasAutostartLink() && Program.m_AutostartDelay > 0)
             {
                 autostart.Show();
             }

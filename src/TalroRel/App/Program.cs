@@ -98,8 +98,9 @@ namespace TalroRel.App
                 window.updateOpenWindowButtons();
                 window.CheckWindowPosition();
             }
-            // The same check as MainWindow.SetAutostart.
-            if (m_AutostartLink != "-" && m_AutostartLink != "" && File.Exists(m_AutostartLink) && m_AutostartDelay > 0)
+            // The delay is checked first, so the file is not looked up every second once the
+            // countdown has ended.
+            if (m_AutostartDelay > 0 && HasAutostartLink())
             {
                 m_AutostartDelay--;
                 foreach (MainWindow window in g_WindowList)
@@ -111,6 +112,12 @@ namespace TalroRel.App
                     StartAutostart(false);
                 }
             }
+        }
+
+        /// <summary>True when the autostart link is set ("-" and "" mean none) and its file exists.</summary>
+        public static bool HasAutostartLink()
+        {
+            return m_AutostartLink != "-" && m_AutostartLink != "" && File.Exists(m_AutostartLink);
         }
 
         /// <summary>Ends the countdown and hides the countdown windows; without cancel it then starts the link.</summary>
